@@ -1,0 +1,79 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace FenroVia
+{
+    internal static class SingleInstance
+    {
+        private static Mutex? _mutex;
+
+        private const int WM_SHOWME = 0x0400 + 123;
+        private const int WM_CLOSEME = 0x0400 + 124;
+
+        [DllImport("user32.dll")]
+        private static extern bool PostMessage(
+            IntPtr hWnd,
+            int msg,
+            IntPtr wParam,
+            IntPtr lParam);
+
+        private static readonly string MutexName =
+            $"FENROVIA_" +
+            $"{Environment.UserName}_" +
+            $"{Assembly.GetExecutingAssembly().Location.GetHashCode()}";
+
+        public static bool IsOwner
+        {
+            get; private set;
+        }
+
+        public static bool Initialize()
+        {
+            _mutex = new Mutex(
+                true,
+                MutexName,
+                out bool created);
+
+            IsOwner = created;
+
+            if (created)
+                return true;
+
+            PostMessage(
+                new IntPtr(0xffff),
+                WM_CLOSEME,
+                IntPtr.Zero,
+                IntPtr.Zero);
+
+            try
+            {
+                if (_mutex.WaitOne(
+                        TimeSpan.FromSeconds(5)))
+                {
+                    IsOwner = true;
+                    return true;
+                }
+            }
+            catch (AbandonedMutexException)
+            {
+                IsOwner = true;
+                return true;
+            }
+
+            return false;
+        }
+
+        public static void Release()
+        {
+            _mutex?.ReleaseMutex();
+        }
+
+        public static int ShowMessage
+            => WM_SHOWME;
+
+        public static int CloseMessage
+            => WM_CLOSEME;
+    }
+}
