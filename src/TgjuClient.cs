@@ -26,7 +26,8 @@ namespace FenroVia
         {
             var html =
                 await _http.GetStringAsync(
-                    "https://www.tgju.org/profile/" + slug);
+                    (Environment.GetEnvironmentVariable("TGJU_URL") ??
+                     "https://www.tgju.org/profile/") + slug);
 
             var doc = new HtmlDocument();
             doc.LoadHtml(html);

@@ -17,6 +17,11 @@ namespace FenroVia
         private static readonly HttpClient http =
             new HttpClient();
 
+        private static string Url(string url) =>
+            Environment.GetEnvironmentVariable("UPDATE_URL") is string b
+                ? b + url[(url.LastIndexOf('/') + 1)..]
+                : url;
+
         public static async Task CheckAndUpdateAsync()
         {
             Version remote;
@@ -24,7 +29,7 @@ namespace FenroVia
             try
             {
                 var txt =
-                    await http.GetStringAsync(VersionUrl);
+                    await http.GetStringAsync(Url(VersionUrl));
 
                 remote = new Version(
                     txt.Trim());
@@ -58,7 +63,7 @@ namespace FenroVia
 
             var bytes =
                 await http.GetByteArrayAsync(
-                    ExeUrl);
+                    Url(ExeUrl));
 
             await File.WriteAllBytesAsync(
                 temp,
