@@ -76,8 +76,6 @@ namespace FenroVia
 
             IntPtr workerw = IntPtr.Zero;
 
-            var progman2 = FindWindow("Progman", null);
-
             do
             {
                 workerw = FindWindowEx(
