@@ -166,7 +166,7 @@ namespace FenroVia
 
         private void Add(
             string key,
-            RateItem i,
+            RateItem item,
             string icon)
         {
             string arrow = "";
@@ -174,11 +174,11 @@ namespace FenroVia
             if (prev.TryGetValue(key, out var old))
             {
                 arrow =
-                    i.Price > old ? "red.png" :
-                    i.Price < old ? "green.png" : "";
+                    item.Price > old ? "red.png" :
+                    item.Price < old ? "green.png" : "";
             }
 
-            prev[key] = i.Price;
+            prev[key] = item.Price;
 
             StackPanel sp =
                 new()
@@ -191,7 +191,7 @@ namespace FenroVia
 
             sp.Children.Add(Img(icon, 20));
             sp.Children.Add(
-                Txt($"{key}: {i.Price:N0}"));
+                Txt($"{key}: {item.Price:N0}"));
             sp.Children.Add(Img(arrow, 14));
 
             RatesPanel.Children.Add(sp);
