@@ -20,7 +20,7 @@ namespace FenroVia
             IntPtr lParam);
 
         private static readonly string MutexName =
-            $"FENROVIA_" +
+            "FENROVIA_" +
             $"{Environment.UserName}_" +
             $"{Assembly.GetExecutingAssembly().Location.GetHashCode()}";
 
