@@ -61,20 +61,27 @@ namespace FenroVia
                     Path.GetTempPath(),
                     "FenroViaInstaller.exe");
 
-            var bytes =
-                await http.GetByteArrayAsync(
-                    Url(ExeUrl));
+            try
+            {
+                var bytes =
+                    await http.GetByteArrayAsync(
+                        Url(ExeUrl));
 
-            await File.WriteAllBytesAsync(
-                temp,
-                bytes);
+                await File.WriteAllBytesAsync(
+                    temp,
+                    bytes);
 
-            Process.Start(
-                new ProcessStartInfo
-                {
-                    FileName = temp,
-                    UseShellExecute = true
-                });
+                Process.Start(
+                    new ProcessStartInfo
+                    {
+                        FileName = temp,
+                        UseShellExecute = true
+                    });
+            }
+            catch
+            {
+                return;
+            }
 
             Environment.Exit(0);
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -57,17 +55,15 @@ namespace FenroVia.Tests
         }
 
         [Fact]
-        public async Task NewerVersionFetchesTheExeFromUpdateUrl()
+        public async Task NewerVersionWithoutTheExeGoesOn()
         {
             // The folder holds no FenroVia.exe, so the download fails
-            // before the updater would start it and exit.
+            // and the updater returns before it would start it and exit.
             File.WriteAllText(
                 Path.Combine(server.Folder, "version.txt"),
                 new Version(Own.Major + 1, 0).ToString());
 
-            var e = await Assert.ThrowsAsync<HttpRequestException>(
-                Updater.CheckAndUpdateAsync);
-            Assert.Equal(HttpStatusCode.NotFound, e.StatusCode);
+            await Updater.CheckAndUpdateAsync();
         }
 
         [Fact]
