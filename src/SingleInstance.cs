@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 
 namespace FenroVia
@@ -9,8 +11,14 @@ namespace FenroVia
     {
         private static Mutex? _mutex;
 
-        private const int WM_SHOWME = 0x0400 + 123;
-        private const int WM_CLOSEME = 0x0400 + 124;
+        private static readonly int WM_SHOWME =
+            RegisterWindowMessage("FENROVIA_SHOWME");
+        private static readonly int WM_CLOSEME =
+            RegisterWindowMessage("FENROVIA_CLOSEME");
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern int RegisterWindowMessage(
+            string lpString);
 
         [DllImport("user32.dll")]
         private static extern bool PostMessage(
@@ -22,7 +30,8 @@ namespace FenroVia
         private static readonly string MutexName =
             "FENROVIA_" +
             $"{Environment.UserName}_" +
-            $"{Assembly.GetExecutingAssembly().Location.GetHashCode()}";
+            Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
+                Assembly.GetExecutingAssembly().Location)));
 
         public static bool IsOwner
         {
