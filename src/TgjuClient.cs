@@ -46,7 +46,7 @@ namespace FenroVia
 
             var p =
                 decimal.Parse(
-                    (price ?? "0")
+                    (price ?? throw new FormatException($"No price on {slug}."))
                         .Replace(",", ""),
                     CultureInfo.InvariantCulture);
 
